@@ -1,4 +1,12 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
 using UIRPACore.Logger;
+using Rect = System.Windows.Rect;
 
 namespace UIRPACore
 {
@@ -102,4 +110,83 @@ namespace UIRPACore
         ROLE_SYSTEM_OUTLINEBUTTON = 0x40,
     }
 
+    public static class CommonMethod
+    {
+        [DllImport("user32.dll")] public static extern bool SetCursorPos(int x, int y);
+        [DllImport("user32.dll")] public static extern bool GetCursorPos(out Point point);
+        [DllImport("user32.dll")] public static extern void mouse_event(uint flags, int dx, int dy, int data, IntPtr extraInfo);
+        [DllImport("user32.dll")] public static extern void keybd_event(byte vk, byte scan, uint flags, IntPtr extraInfo);
+        [DllImport("user32.dll")] public static extern short VkKeyScan(char ch);
+        [DllImport("user32.dll")] public static extern bool SetForegroundWindow(IntPtr hWnd);
+        [DllImport("user32.dll")] public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        private static readonly (string name, byte key)[] Modifiers = { ("alt", 0x12), ("ctrl", 0x11), ("shift", 0x10), ("win", 0x5B) };
+
+        public static T Run<T>(string option, Func<OptionalArgs, T> action)
+        {
+            var args = new OptionalArgs(option);
+            try
+            {
+                Thread.Sleep(args.iDelayBefore);
+                T result = action(args);
+                Thread.Sleep(args.iDelayAfter);
+                return result;
+            }
+            catch (Exception e)
+            {
+                Log.Error(args.sDisplayName + " " + e.Message);
+                if (args.bContinueOnError) return default(T);
+                throw;
+            }
+        }
+
+        public static void Wait(Func<bool> done, int timeout)
+        {
+            for (int start = Environment.TickCount; !done(); Thread.Sleep(50))
+                if (Environment.TickCount - start > timeout) throw new TimeoutException();
+        }
+
+        public static void Hold(string keyModifiers, Action action)
+        {
+            var keys = Modifiers.Where(m => keyModifiers != null && keyModifiers.ToLower().Contains(m.name)).Select(m => m.key).ToList();
+            keys.ForEach(k => keybd_event(k, 0, 0, IntPtr.Zero));
+            try { action(); }
+            finally { keys.ForEach(k => keybd_event(k, 0, 2, IntPtr.Zero)); }
+        }
+
+        // send(button: 0 left, 1 right, 2 middle; down); "press" and "click" do both.
+        public static void Click(string button, string action, Action<int, bool> send = null)
+        {
+            int index = button == "right" ? 1 : button == "middle" ? 2 : 0;
+            send = send ?? ((i, down) => mouse_event((down ? 2u : 4u) << 2 * i, 0, 0, 0, IntPtr.Zero));
+            for (int n = 0; n < (action == "dbclick" ? 2 : 1); n++)
+            {
+                if (action != "up") send(index, true);
+                if (action != "down") send(index, false);
+            }
+        }
+
+        public static void Key(int keyCode, string action) => Click(null, action, (i, down) => keybd_event((byte)keyCode, 0, down ? 0u : 2u, IntPtr.Zero));
+
+        public static void Type(string text, int delay)
+        {
+            foreach (short key in text.Select(VkKeyScan))
+            {
+                Hold((key & 0x100) != 0 ? "shift" : null, () => Key(key, "press"));
+                Thread.Sleep(delay);
+            }
+        }
+
+        public static void Capture(Rect area, string file, Rect frame = default(Rect))
+        {
+            using (var bitmap = new Bitmap((int)area.Width, (int)area.Height))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.CopyFromScreen((int)area.Left, (int)area.Top, 0, 0, bitmap.Size);
+                if (frame.Width > 0) graphics.DrawRectangle(new Pen(Color.Red, 3), (int)(frame.Left - area.Left), (int)(frame.Top - area.Top), (int)frame.Width, (int)frame.Height);
+                string ext = Path.GetExtension(file).ToLower();
+                bitmap.Save(file, ext == ".jpg" || ext == ".jpeg" ? ImageFormat.Jpeg : ext == ".bmp" ? ImageFormat.Bmp : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Png);
+            }
+        }
+    }
 }

@@ -35,6 +35,7 @@ namespace UIRPACore
         public string sDisplayName => (_jOption?["sDisplayName"] == null) ? "" : (string) _jOption["sDisplayName"];
         public int iCursorOffsetX => (_jOption?["iCursorOffsetX"] == null) ? 0 : (int)_jOption["iCursorOffsetX"];
         public int iCursorOffsetY => (_jOption?["iCursorOffsetY"] == null) ? 0 : (int)_jOption["iCursorOffsetY"];
+        public Newtonsoft.Json.Linq.JToken font => _jOption?["font"];
         
         public Common.SimulateModel sSimulate
         {

@@ -3,6 +3,8 @@ using System.Text;
 using System.Diagnostics;
 using log4net;
 
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "log4net.config")]
+
 namespace UIRPACore.Logger
 {
     public static class Log
