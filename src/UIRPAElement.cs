@@ -56,8 +56,9 @@ namespace UIRPACore
         private Point CursorPoint(OptionalArgs a)
         {
             string at = a.sCursorPosition.ToString();
-            return new Point((int)(at.EndsWith("Left") ? Bounds.Left : at.EndsWith("Right") ? Bounds.Right - 1 : Bounds.Left + Bounds.Width / 2) + a.iCursorOffsetX,
-                (int)(at.StartsWith("Top") ? Bounds.Top : at.StartsWith("Bottom") ? Bounds.Bottom - 1 : Bounds.Top + Bounds.Height / 2) + a.iCursorOffsetY);
+            Rect r = Bounds;
+            return new Point((int)(at.EndsWith("Left") ? r.Left : at.EndsWith("Right") ? r.Right - 1 : r.Left + r.Width / 2) + a.iCursorOffsetX,
+                (int)(at.StartsWith("Top") ? r.Top : at.StartsWith("Bottom") ? r.Bottom - 1 : r.Top + r.Height / 2) + a.iCursorOffsetY);
         }
 
         private static void MoveTo(Point p) => SetCursorPos(p.X, p.Y);
@@ -66,9 +67,10 @@ namespace UIRPACore
 
         private void Post(OptionalArgs a, int message)
         {
-            Rect window = AutomationElement.FromHandle(Handle).Current.BoundingRectangle;
+            IntPtr handle = Handle;
+            Rect window = AutomationElement.FromHandle(handle).Current.BoundingRectangle;
             Point p = CursorPoint(a);
-            PostMessage(Handle, (uint)message, IntPtr.Zero, new IntPtr((p.Y - (int)window.Top) << 16 | (p.X - (int)window.Left) & 0xFFFF));
+            PostMessage(handle, (uint)message, IntPtr.Zero, new IntPtr((p.Y - (int)window.Top) << 16 | (p.X - (int)window.Left) & 0xFFFF));
         }
 
         private static string RectJson(Rect r, Rect origin) => $"{{\"left\":{(int)(r.Left - origin.Left)},\"top\":{(int)(r.Top - origin.Top)},\"width\":{(int)r.Width},\"height\":{(int)r.Height}}}";
