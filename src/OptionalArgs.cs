@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Automation;
 
 namespace UIRPACore
 {
@@ -79,29 +78,27 @@ namespace UIRPACore
                 // integer is accepted.
                 if (Newtonsoft.Json.Linq.JTokenType.String != _jOption["sCursorPosition"].Type)
                     return (Common.MouseCursorPosition)(int)_jOption["sCursorPosition"];
+                string position = (string)_jOption["sCursorPosition"];
+                if (position.Equals("TopLeft"))
                 {
-                    string model = (string)_jOption["sCursorPosition"];
-                    if (model.Equals("TopLeft"))
-                    {
-                        return Common.MouseCursorPosition.TopLeft;
-                    }
-                    else if (model.Equals("TopRight"))
-                    {
-                        return Common.MouseCursorPosition.TopRight;
-                    }
-                    else if (model.Equals("BottomLeft"))
-                    {
-                        return Common.MouseCursorPosition.BottomLeft;
-                    }
-                    else if (model.Equals("BottomRight"))
-                    {
-                        return Common.MouseCursorPosition.BottomRight;
-                    }
-
-                    // Unrecognised names, including "Center" and differently cased names, all land
-                    // here.
-                    return Common.MouseCursorPosition.Center;
+                    return Common.MouseCursorPosition.TopLeft;
                 }
+                else if (position.Equals("TopRight"))
+                {
+                    return Common.MouseCursorPosition.TopRight;
+                }
+                else if (position.Equals("BottomLeft"))
+                {
+                    return Common.MouseCursorPosition.BottomLeft;
+                }
+                else if (position.Equals("BottomRight"))
+                {
+                    return Common.MouseCursorPosition.BottomRight;
+                }
+
+                // Unrecognised names, including "Center" and differently cased names, all land
+                // here.
+                return Common.MouseCursorPosition.Center;
             }
         }
     }
