@@ -21,33 +21,28 @@ namespace UIRPACore.Logger
 
         public static void Debug(object arg)
         {
-            string msg = AddDebugInfo() + arg;
-            iLog.Debug(msg);
+            iLog.Debug(AddDebugInfo() + arg);
         }
 
         public static void Info(object arg)
         {
-            string msg = AddDebugInfo() + arg;
-            iLog.Info(msg);
+            iLog.Info(AddDebugInfo() + arg);
         }
 
         public static void Warn(object arg)
         {
-            string msg = AddDebugInfo() + arg;
-            iLog.Warn(msg);
+            iLog.Warn(AddDebugInfo() + arg);
         }
 
         public static void Error(object arg)
         {
-            string msg = AddDebugInfo() + arg;
-            iLog.Error(msg);
+            iLog.Error(AddDebugInfo() + arg);
         }
 
 
         public static void Fatal(object arg)
         {
-            string msg = AddDebugInfo() + arg;
-            iLog.Fatal(msg);
+            iLog.Fatal(AddDebugInfo() + arg);
         }
 
         private static string AddDebugInfo()
