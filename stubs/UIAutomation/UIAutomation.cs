@@ -28,7 +28,7 @@ namespace System.Windows.Automation
         public static AutomationElement RootElement { get; } = new AutomationElement();
         public static AutomationElement FromHandle(IntPtr hwnd) => new AutomationElement { Control = Control.FromHandle(hwnd) };
         public AutomationElementInformation Current => new AutomationElementInformation { E = this };
-        public void SetFocus() => On(Control, Control.Focus);
+        public void SetFocus() => On(Control, () => { Application.DoEvents(); return Control.Focus(); });
 
         public AutomationElementCollection FindAll(TreeScope scope, Condition condition)
         {
