@@ -97,10 +97,14 @@ namespace UIRPACore
                 if (bEmptyField) Value.SetValue("");
                 if (a.sSimulate == SimulateModel.UIA) Value.SetValue(Value.Current.Value + strText);
                 else if (a.sSimulate == SimulateModel.Simulate) Type(strText, iDelayBetweenKeys);
-                else foreach (char c in strText)
+                else
                 {
-                    PostMessage(Handle, 0x102, new IntPtr(c), IntPtr.Zero);
-                    Thread.Sleep(iDelayBetweenKeys);
+                    IntPtr handle = Handle;
+                    foreach (char c in strText)
+                    {
+                        PostMessage(handle, 0x102, new IntPtr(c), IntPtr.Zero);
+                        Thread.Sleep(iDelayBetweenKeys);
+                    }
                 }
             }, iTimeOut);
 
